@@ -272,7 +272,7 @@ namespace Nop.Plugin.Orders.ClearSale.Controllers
             {
                 this.LogItem(LogLevel.Information, $"ConfirmOrder: Request Received.", null);
                 // Check request inputs
-                if (clearSaleOrder == null || string.IsNullOrEmpty(clearSaleOrder.ID.Trim()))
+                if (clearSaleOrder == null || string.IsNullOrEmpty(clearSaleOrder.ID?.Trim()))
                 {
                     this.LogItem(LogLevel.Error, $"ConfirmOrder: Bad Request. No content to process.", null);
                     return BadRequest("No content to process.");
