@@ -126,7 +126,7 @@ namespace Nop.Services.Configuration
 
         private static string GetKey(Type type, PropertyInfo property)
         {
-            return $"{type.Name}.{property.Name}".ToLowerInvariant();
+            return $"{type.Name}.{property.Name}";
         }
 
         private static PropertyInfo GetProperty(LambdaExpression keySelector)
