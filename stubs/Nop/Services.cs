@@ -79,7 +79,8 @@ namespace Nop.Services.Configuration
             var settings = (ISettings)Activator.CreateInstance(type);
             foreach (var property in type.GetProperties())
             {
-                if (_settings.TryGetValue((GetKey(type, property), storeId), out var value) || _settings.TryGetValue((GetKey(type, property), 0), out value))
+                var key = GetKey(type, property);
+                if (_settings.TryGetValue((key, storeId), out var value) || _settings.TryGetValue((key, 0), out value))
                     property.SetValue(settings, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(value));
             }
             return settings;
@@ -117,11 +118,12 @@ namespace Nop.Services.Configuration
 
         private void SetSetting(ISettings settings, PropertyInfo property, int storeId)
         {
+            var key = (GetKey(settings.GetType(), property), storeId);
             var value = property.GetValue(settings);
             if (value == null)
-                _settings.TryRemove((GetKey(settings.GetType(), property), storeId), out _);
+                _settings.TryRemove(key, out _);
             else
-                _settings[(GetKey(settings.GetType(), property), storeId)] = Convert.ToString(value, CultureInfo.InvariantCulture);
+                _settings[key] = Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         private static string GetKey(Type type, PropertyInfo property)
