@@ -125,10 +125,14 @@ namespace ClearSale.Tests
         [Fact]
         public async Task ConfirmOrderTest_MovesOrderToProcessing()
         {
-            using var host = StartHost();
-            await host.CreateClient().GetStringAsync("/ClearSale/ConfirmOrderTest?orderId=3");
+            using var host = StartHostForCallbacks();
+            var client = host.CreateClient();
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/ClearSale/ConfirmOrderTest?orderId=3")).StatusCode);
             var order = host.Services.GetRequiredService<IOrderService>().GetOrderById(3);
+            Assert.Equal(OrderStatus.Pending, order.OrderStatus);
 
+            client.DefaultRequestHeaders.Add("clearsale-apikey", "KEY");
+            await client.GetStringAsync("/ClearSale/ConfirmOrderTest?orderId=3");
             Assert.Equal(OrderStatus.Processing, order.OrderStatus);
             Assert.True(Assert.Single(order.OrderNotes).DisplayToCustomer);
         }

@@ -234,6 +234,10 @@ namespace Nop.Plugin.Orders.ClearSale.Controllers
         [HttpGet]
         public IActionResult ConfirmOrderTest(int orderId)
         {
+            string apiKey = Request.Headers["clearsale-apikey"];
+            if (string.IsNullOrEmpty(apiKey) || _settingService.LoadSetting<ClearSaleSettings>(_storeContext.ActiveStoreScopeConfiguration).ApiKey != apiKey)
+                return BadRequest("Missing or mismatched API key.");
+
             try
             {
                 var order = _orderService.GetOrderById(orderId);
@@ -249,6 +253,7 @@ namespace Nop.Plugin.Orders.ClearSale.Controllers
             catch (Exception e)
             {
                 LogItem(LogLevel.Error, e.Message, e);
+                return Conflict("Unhandled Error: " + e.Message);
             }
             return Ok($"Order {orderId} confirmed");
         }
