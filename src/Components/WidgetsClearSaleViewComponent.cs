@@ -9,24 +9,24 @@ namespace Nop.Plugin.Orders.ClearSale.Components
     public class WidgetsClearSaleViewComponent : NopViewComponent
     {
         private readonly IWorkContext _workContext;
-        private readonly ClearSaleSettings _ClearSaleSettings;
+        private readonly ClearSaleSettings _clearSaleSettings;
 
         public WidgetsClearSaleViewComponent(IWorkContext workContext,
-            ClearSaleSettings ClearSaleSettings)
+            ClearSaleSettings clearSaleSettings)
         {
             this._workContext = workContext;
-            this._ClearSaleSettings = ClearSaleSettings;
+            this._clearSaleSettings = clearSaleSettings;
         }
         public IViewComponentResult Invoke(string widgetZone, object additionalData)
         {
             string output = string.Empty;
-            if (!_ClearSaleSettings.UseMarketingAutomation)
+            if (!_clearSaleSettings.UseMarketingAutomation)
                 return Content(output);
 
             string email = !_workContext.CurrentCustomer.IsGuest() ? _workContext.CurrentCustomer.Email?.Replace("'", "\\'") : string.Empty;
 
-            output = (_ClearSaleSettings.TrackingScript + System.Environment.NewLine)
-                .Replace(ClearSaleDefaults.TrackingScriptId, _ClearSaleSettings.MarketingAutomationKey)
+            output = (_clearSaleSettings.TrackingScript + System.Environment.NewLine)
+                .Replace(ClearSaleDefaults.TrackingScriptId, _clearSaleSettings.MarketingAutomationKey)
                 .Replace(ClearSaleDefaults.TrackingScriptCustomerEmail, email);
             return View("~/Plugins/Orders.ClearSale/Views/PublicInfo.cshtml", output);
         }
