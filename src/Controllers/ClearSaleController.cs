@@ -117,10 +117,10 @@ namespace Nop.Plugin.Orders.ClearSale.Controllers
             {
                 model.OrderStatusLists.Add(new SelectListItem(Enum.GetName(typeof(OrderStatus), orderStatus), ((int)orderStatus).ToString()));
             }
-            var selectedpaymentMethods = clearSaleSettings.PaymentMethod.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(idValue => idValue.Trim('[', ']')).ToList();
+            var selectedPaymentMethods = clearSaleSettings.PaymentMethod.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(idValue => idValue.Trim('[', ']')).ToList();
             for (int i = 0; i <= paymentMethods.Count - 1; i++)
             {
-                if (selectedpaymentMethods.Contains(paymentMethods[i]))
+                if (selectedPaymentMethods.Contains(paymentMethods[i]))
                 {
                     model.PaymentMethodLists.Add(new SelectListItem(paymentMethods[i], paymentMethods[i], true));
                 }
