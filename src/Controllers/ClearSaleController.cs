@@ -342,9 +342,9 @@ namespace Nop.Plugin.Orders.ClearSale.Controllers
                     return LogAndNoteNoAction(clearSaleOrder, order, helperOrderInfo, out noteMessage);
                 }
 
-                approved = (status == CSOrderStatus.Confirmed) ? true : false;
+                approved = status == CSOrderStatus.Confirmed;
 
-                noteMessage = (approved == true ? $"Order confirmed by ClearSale." : $"Order Rejected/Cancelled by ClearSale.") + " Details => ConfirmOrder: " + helperOrderInfo + " Score=" + clearSaleOrder.Score + ", Status=" + clearSaleOrder.Status + ". OrderStatus=" + (approved == true ? "Processing." : "Cancelled.");
+                noteMessage = (approved ? $"Order confirmed by ClearSale." : $"Order Rejected/Cancelled by ClearSale.") + " Details => ConfirmOrder: " + helperOrderInfo + " Score=" + clearSaleOrder.Score + ", Status=" + clearSaleOrder.Status + ". OrderStatus=" + (approved ? "Processing." : "Cancelled.");
                 this.LogItem(LogLevel.Information, noteMessage, null);
             }
 
